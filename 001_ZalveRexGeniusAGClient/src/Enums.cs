@@ -19,7 +19,9 @@ namespace ZalveRex.Genius.AG.Client
         LAN,
         BCD,
         P2P,
-        MANUAL
+        MANUAL,
+        TCI,
+        BUSY
     }
     #endregion
 

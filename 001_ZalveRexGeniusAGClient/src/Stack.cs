@@ -1,0 +1,51 @@
+using Flex.UiWpfFramework.Mvvm;
+using System.Diagnostics;
+
+namespace ZalveRex.Genius.AG.Client
+{
+	/// <summary>
+	/// The device's stacking settings, from "stack get"; Device.SetStack sends them.
+	/// </summary>
+	public class Stack : ObservableObject
+	{
+		public bool InUse { get { return _inUse; } set { Set("InUse", ref _inUse, value); } }
+		private bool _inUse;
+
+		public string Serial { get { return _serial; } set { Set("Serial", ref _serial, value); } }
+		private string _serial = "";
+
+		public int Mode { get { return _mode; } set { Set("Mode", ref _mode, value); } }
+		private int _mode;
+
+		/// <summary>
+		/// Parses "in_use= serial= mode=".
+		/// </summary>
+		public void StatusUpdate(string s)
+		{
+			foreach (string token in s.Split(' '))
+			{
+				string[] pair = token.Split('=');
+				if (pair.Length != 2)
+				{
+					Debug.WriteLine("Stack::StatusUpdate: Invalid key/value pair (" + token + ")");
+					continue;
+				}
+
+				switch (pair[0])
+				{
+					case "in_use":
+						InUse = pair[1] == "1";
+						break;
+					case "serial":
+						Serial = pair[1];
+						break;
+					case "mode":
+						int mode;
+						if (int.TryParse(pair[1], out mode))
+							Mode = mode;
+						break;
+				}
+			}
+		}
+	}
+}
