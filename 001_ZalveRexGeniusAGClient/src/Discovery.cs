@@ -23,6 +23,11 @@ namespace ZalveRex.Genius.AG.Client
         private const Int32 DISCOVERY_PORT = 9007;
         #endregion
 
+        /// <summary>
+        /// Where the "|I" query goes; the broadcast address unless a run points it elsewhere.
+        /// </summary>
+        public static IPAddress QueryAddress { get; set; } = IPAddress.Broadcast;
+
         #region DeviceDiscovered event
         public static event DeviceDiscoveredEventHandler DeviceDiscovered;
         #endregion
@@ -93,7 +98,7 @@ namespace ZalveRex.Genius.AG.Client
                 {
                     // The two-byte query also lands on our own bound socket; the receiver drops it
                     // because only packets longer than two bytes are processed.
-                    udp.Send(Encoding.UTF8.GetBytes("|I"), 2, new IPEndPoint(IPAddress.Broadcast, DISCOVERY_PORT));
+                    udp.Send(Encoding.UTF8.GetBytes("|I"), 2, new IPEndPoint(QueryAddress, DISCOVERY_PORT));
                 }
                 catch
                 {
