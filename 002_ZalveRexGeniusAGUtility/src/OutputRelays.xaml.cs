@@ -1,7 +1,6 @@
 using ZalveRex.Genius.AG.Client;
 using ZalveRex.Genius.AG.Utility.Controls;
 using ZalveRex.Genius.AG.Utility.Views;
-using ZalveRex.Genius.AG.Utility.Windows;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

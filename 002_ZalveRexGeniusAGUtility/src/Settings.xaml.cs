@@ -166,8 +166,8 @@ namespace ZalveRex.Genius.AG.Utility
                 _device.SendCommand("group set {0} in_use=1 name={1} mode={2} {3}={4} allow_none={5}", g.Index,
                     g.Name.Sanitize(),
                     g.Mode,
-                    (g.Mode == GroupModeType.Antenna) ? "antenna" : "bands",
-                    (g.Mode == GroupModeType.Antenna) ? g.Antenna.ToString() :
+                    (g.Mode == GroupModeType.ANT) ? "antenna" : "bands",
+                    (g.Mode == GroupModeType.ANT) ? g.Antenna.ToString() :
                         ((ushort)g.Bands).ToString("X"),
                     g.AllowNone ? "1" : "0"
                 );
@@ -200,7 +200,7 @@ namespace ZalveRex.Genius.AG.Utility
             byte[] ret = new byte[(bits?.Length ?? -1) / 8 + 1];
             bits?.CopyTo(ret, 0);
 
-            var hex = BitConverter.ToString(ret.Reverse().ToArray()).Replace("-", "").TrimStart(new char[] { '0' });
+            var hex = BitConverter.ToString(Enumerable.Reverse(ret).ToArray()).Replace("-", "").TrimStart(new char[] { '0' });
             return hex;
         }
 

@@ -48,8 +48,8 @@ namespace ZalveRex.Genius.AG.Utility
 
             Modes = new List<GroupModeTypeItem>();
 
-            Modes.Add(new GroupModeTypeItem() { Mode = GroupModeType.Antenna, Name = "Antenna" });
-            Modes.Add(new GroupModeTypeItem() { Mode = GroupModeType.Band, Name = "Bands" });
+            Modes.Add(new GroupModeTypeItem() { Mode = GroupModeType.ANT, Name = "Antenna" });
+            Modes.Add(new GroupModeTypeItem() { Mode = GroupModeType.BAND, Name = "Bands" });
 
             // The mode items expose Name, which the XAML uses as the DisplayMember.
             boundCombo.Items.AddRange(Modes.ToArray());
@@ -152,7 +152,7 @@ namespace ZalveRex.Genius.AG.Utility
                     Antenna = 1,
                     AllowNone = true,
                     Bands = (Client.GroupBandType)(0),
-                    Mode = GroupModeType.Antenna,
+                    Mode = GroupModeType.ANT,
                     Outputs = new List<OutputItem>(),
                 };
 

@@ -108,7 +108,7 @@ namespace ZalveRex.Genius.AG.Utility
         }
 
         /// <summary>
-        /// Only Critical messages are shown. All other severities are dropped.
+        /// Only Fatal messages are shown. All other severities are dropped.
         /// </summary>
         private void Device_MessageReceived(Device.MessageSeverity severity, string msg)
         {
@@ -116,7 +116,7 @@ namespace ZalveRex.Genius.AG.Utility
             {
                 switch (severity)
                 {
-                    case Device.MessageSeverity.Critical:
+                    case Device.MessageSeverity.Fatal:
                         _ = MessageBox.Show(msg, _device.Name, MessageBoxButton.OK, MessageBoxImage.Hand);
                         break;
                 }
@@ -339,13 +339,13 @@ namespace ZalveRex.Genius.AG.Utility
             
             nwInfo.Add(new NetworkInfoItem{ Category = "Port A",Name = "Band source",Description = "Port A band source",Value = _device.PortList[0].Source.ToString() });
             nwInfo.Add(new NetworkInfoItem { Category = "Port A", Name = "Band", Description = "Port A band", Value = _device.FindBandByIndex((int)_device.PortList[0].Band).Name });
-            if (_device.PortList[0].Source == PortBandSourceType.Flex)
+            if (_device.PortList[0].Source == PortBandSourceType.FLEX)
             {
-                // Frequency and nickname rows appear only for a Flex band source. N0 adds group
-                // separators, e.g. 14074 becomes "14,074 Khz" under en-US.
+                // Frequency and nickname rows appear only for a FLEX band source. Freq is in Hz and
+                // N0 adds group separators, e.g. 14074000 becomes "14,074 Khz" under en-US.
                 if (_device.PortList[0].Freq > 0)
                 {
-                    nwInfo.Add(new NetworkInfoItem { Category = "Port A", Name = "Frequency", Description = "Port A frequency",Value = $"{_device.PortList[0].Freq:N0} Khz" });
+                    nwInfo.Add(new NetworkInfoItem { Category = "Port A", Name = "Frequency", Description = "Port A frequency",Value = $"{_device.PortList[0].Freq / 1000:N0} Khz" });
                 }
                 if (!string.IsNullOrEmpty(_device.PortList[0].Nickname))
                 {
@@ -358,11 +358,11 @@ namespace ZalveRex.Genius.AG.Utility
                 nwInfo.Add(new NetworkInfoItem{Category = "Port B",Name = "Band source", Description = "Port B band source",  Value = _device.PortList[1].Source.ToString() });
                 nwInfo.Add(new NetworkInfoItem{ Category = "Port B", Name = "Band",Description = "Port B band" , Value =_device.FindBandByIndex((int)_device.PortList[1].Band).Name });
 
-                if (_device.PortList[1].Source == PortBandSourceType.Flex)
+                if (_device.PortList[1].Source == PortBandSourceType.FLEX)
                 {
                     if (_device.PortList[1].Freq > 0)
                     {
-                        nwInfo.Add(new NetworkInfoItem { Category = "Port B", Name = "Frequency", Description = "Port B frequency", Value = $"{_device.PortList[1].Freq:N0} Khz" });
+                        nwInfo.Add(new NetworkInfoItem { Category = "Port B", Name = "Frequency", Description = "Port B frequency", Value = $"{_device.PortList[1].Freq / 1000:N0} Khz" });
                     }
                     if (!string.IsNullOrEmpty(_device.PortList[1].Nickname))
                     {

@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Editors;
-using DevExpress.Xpf.Editors.Flyout;
 using ZalveRex.Genius.AG.Utility.Classes;
 using ZalveRex.Genius.AG.Utility.Views;
 using System;

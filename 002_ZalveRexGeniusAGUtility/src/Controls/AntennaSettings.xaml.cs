@@ -1,4 +1,3 @@
-using DevExpress.Xpf.Core.Native;
 using Flex.UiWpfFramework.Mvvm;
 using MahApps.Metro.IconPacks;
 using Newtonsoft.Json;

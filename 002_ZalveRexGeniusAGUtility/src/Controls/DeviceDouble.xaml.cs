@@ -175,16 +175,16 @@ namespace ZalveRex.Genius.AG.Utility.Controls
             // ports on one band, only one bit is set.
             GroupBandType band = (GroupBandType)(1 << (int)_portA.Band | 1 << (int)_portB.Band);
             
-            // Selects groups tied to any selected RX/TX antenna on either port, or frequency
-            // groups covering either current band.
+            // Selects groups tied to any selected RX/TX antenna on either port, or band groups
+            // covering either current band.
             var groups = _device.GroupList.Where(it =>
-                    (it.Mode == GroupModeType.Antenna && ants.Contains(it.Antenna)) ||
-                    (it.Mode == GroupModeType.Frequency && (it.Bands & band) > 0)).ToList();
+                    (it.Mode == GroupModeType.ANT && ants.Contains(it.Antenna)) ||
+                    (it.Mode == GroupModeType.BAND && (it.Bands & band) > 0)).ToList();
             int[] ixs = groups.Select(it => it.Index).ToArray();
 
             foreach (Group group in groups)
             {
-                if (group.Mode == GroupModeType.Antenna)
+                if (group.Mode == GroupModeType.ANT)
                 {
                     var antenna = _device.FindAntennaByIndex(group.Antenna);
                     // An antenna group whose antenna has neither RX nor TX set for the current

@@ -171,8 +171,8 @@ namespace ZalveRex.Genius.AG.Utility.Controls
             // Keeps groups tied to the RX or TX antenna, plus band groups whose mask includes the
             // current band; && binds tighter than ||, so each mode test pairs with its own
             // condition.
-            List<Group> groups = _device.GroupList.Where(it => (it.Mode == GroupModeType.Antenna) && ants.Contains(it.Antenna) ||
-                                                               (it.Mode == GroupModeType.Band) && (it.Bands & band) > 0).ToList();
+            List<Group> groups = _device.GroupList.Where(it => (it.Mode == GroupModeType.ANT) && ants.Contains(it.Antenna) ||
+                                                               (it.Mode == GroupModeType.BAND) && (it.Bands & band) > 0).ToList();
             int[] ixs = groups.Select(it => it.Index).ToArray();
             
             //Add missing windows
@@ -235,7 +235,7 @@ namespace ZalveRex.Genius.AG.Utility.Controls
         //Band Events
         private void buttonBand_Click(object sender, RoutedEventArgs e)
         {
-            if (_port.Source == PortBandSourceType.Manaul)
+            if (_port.Source == PortBandSourceType.MANUAL)
             {
                 foreach (MenuItem item in bandContext.Items) item.IsChecked = _port.Band.Equals(item.Tag);
                 bandContext.Placement = PlacementMode.Bottom;
@@ -245,7 +245,7 @@ namespace ZalveRex.Genius.AG.Utility.Controls
         }
         private void bandMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            if (_port.Source == PortBandSourceType.Manaul) _port.Band = (PortBandType)((sender as MenuItem).Tag);
+            if (_port.Source == PortBandSourceType.MANUAL) _port.Band = (PortBandType)((sender as MenuItem).Tag);
         }
 //
         //This function disables the right click menu

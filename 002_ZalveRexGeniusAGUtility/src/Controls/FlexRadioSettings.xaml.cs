@@ -1,4 +1,3 @@
-using DevExpress.Data.Async.Helpers;
 using ZalveRex.Genius.AG.Client;
 using ZalveRex.Genius.AG.Utility.Views;
 using System.Windows.Controls;

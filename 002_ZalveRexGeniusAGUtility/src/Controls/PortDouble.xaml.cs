@@ -81,7 +81,7 @@ namespace ZalveRex.Genius.AG.Utility.Controls
         {
             // The band menu opens only for the manual source, and the click handler checks again
             // in case the source changed while the menu was open.
-            if (_port.Source == PortBandSourceType.Manaul)
+            if (_port.Source == PortBandSourceType.MANUAL)
             {
                 foreach (MenuItem item in bandContext.Items) item.IsChecked = _port.Band.Equals(item.Tag);
 
@@ -92,7 +92,7 @@ namespace ZalveRex.Genius.AG.Utility.Controls
         }
         private void bandMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            if (_port.Source == PortBandSourceType.Manaul)
+            if (_port.Source == PortBandSourceType.MANUAL)
                 _port.Band = (PortBandType)((sender as MenuItem).Tag);
         }
 //-------------------

@@ -162,7 +162,7 @@ namespace ZalveRex.Genius.AG.Utility.Pages
         private void LoadConfig_v3(string fileName)
         {
             var config = Export_v3.Load(fileName);
-            // Every antenna with outputs gets a new Select group that allows none; antennas
+            // Every antenna with outputs gets a new antenna group that allows none; antennas
             // without outputs get no group.
             settings.OutputGroups = new System.Collections.Generic.List<SettingsViewModel.OutputGroup>();
             settings.OutputGroupsUpdated = true;
@@ -179,7 +179,7 @@ namespace ZalveRex.Genius.AG.Utility.Pages
                         var group = new SettingsViewModel.OutputGroup()
                         {
                             Name = ant.Name,
-                            Mode = GroupModeType.Select,
+                            Mode = GroupModeType.ANT,
                             AllowNone = true,
                             Antenna = ant.Index,
                             Outputs = new System.Collections.Generic.List<SettingsViewModel.OutputItem>()

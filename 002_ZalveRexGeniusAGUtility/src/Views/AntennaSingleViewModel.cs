@@ -1,7 +1,6 @@
 using DevExpress.Xpf.Core;
 using Flex.UiWpfFramework.Mvvm;
 using ZalveRex.Genius.AG.Client;
-using ZalveRex.Genius.AG.Utility.AppCode;
 using ZalveRex.Genius.AG.Utility.Classes;
 using ZalveRex.Genius.AG.Utility.Controls;
 using System;

@@ -2,7 +2,6 @@ using DevExpress.Xpf.Core;
 using Flex.UiWpfFramework.Mvvm;
 using Newtonsoft.Json;
 using ZalveRex.Genius.AG.Client;
-using ZalveRex.Genius.AG.Utility.AppCode;
 using ZalveRex.Genius.AG.Utility.Controls;
 using System;
 using System.ComponentModel;
@@ -28,7 +27,7 @@ namespace ZalveRex.Genius.AG.Utility.Views
         /// frequency above zero is known; e.g. 14074000 shows as "14,074.000KHz" with integer
         /// division.
         /// </summary>
-        public string Nickname { get { return _port.Source == PortBandSourceType.RIG ? _port.Freq > 0 ? string.Format("{0} @ {1:N3}KHz", _port.Nickname, _port.Freq / 1000) : null : null; } }
+        public string Nickname { get { return _port.Source == PortBandSourceType.FLEX ? _port.Freq > 0 ? string.Format("{0} @ {1:N3}KHz", _port.Nickname, _port.Freq / 1000) : null : null; } }
         public bool Inband { get { return _port.Inband; } }
         public bool Inhibit { get { return _port.Inhibit; } }
         /// <summary>

@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Stack = ZalveRex.Genius.AG.Client.Stack;
 
 namespace ZalveRex.Genius.AG.Utility.Views
 {
