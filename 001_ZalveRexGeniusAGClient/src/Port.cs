@@ -16,16 +16,21 @@ namespace ZalveRex.Genius.AG.Client
 		public bool Auto { get { return _auto; } }
 		private bool _auto;
 
+		/// <summary>
+		/// The source in force. Setting AUTO keeps it and sets Auto; any other source clears Auto.
+		/// </summary>
 		public PortBandSourceType Source
 		{
 			get { return _source; }
 			set
 			{
-				if (_source != value)
+				bool auto = value == PortBandSourceType.AUTO;
+				if (auto ? !_auto : (_source != value || _auto))
 				{
-					_source = value;
 					Device.SendCommand("port set {0} source={1}", Index, value);
-					RaisePropertyChanged("Source");
+					Set("Auto", ref _auto, auto);
+					if (!auto)
+						Set("Source", ref _source, value);
 				}
 			}
 		}

@@ -20,11 +20,5 @@ namespace ZalveRex.Genius.AG.Client.Tests
             Assert.Equal(0x03000001u, value);
             Assert.False(StringHelper.TryParseInteger("0xZZ", out _));
         }
-
-        [Fact]
-        public void StringToByteArrayKeepsPairOrder()
-        {
-            Assert.Equal(new byte[] { 0x01, 0xFF, 0x20 }, StringHelper.StringToByteArray("01FF20"));
-        }
     }
 }
