@@ -195,7 +195,7 @@ namespace ZalveRex.Genius.AG.Client.Tests
         }
 
         [Fact]
-        public void ActivatingAnOutputSetsItsRelaysAndDeactivatesTheOtherOfItsGroup()
+        public void TogglingAnOutputSetsItsRelaysAndDeactivatesTheOtherOfItsGroup()
         {
             using var rig = new Rig();
             Device device = rig.Connect();
@@ -208,6 +208,11 @@ namespace ZalveRex.Genius.AG.Client.Tests
             rig.Run(() => second.IsActive = true);
             rig.Until(() => !first.IsActive && !device.OutputRelay[0] && device.OutputRelay[1]);
             Assert.True(second.IsActive);
+
+            rig.Run(() => second.IsActive = false);
+            rig.Sync(device);
+            Assert.False(rig.StandIn.Outputs[1].Active);
+            Assert.False(device.OutputRelay[1]);
         }
 
         [Fact]
