@@ -10,7 +10,7 @@ namespace ZalveRex.Genius.AG.Client.Tests
     public class ClientJobTests
     {
         [Fact]
-        public void DiscoveryAddsAnnouncedDeviceAndRemovesItWhenSilent()
+        public async Task DiscoveryAddsAnnouncedDeviceAndRemovesItWhenSilent()
         {
             using var standIn = new StandInDevice(new StandInOptions());
             var added = new TaskCompletionSource<Device>();
@@ -25,16 +25,14 @@ namespace ZalveRex.Genius.AG.Client.Tests
             API.Init();
             try
             {
-                Assert.True(added.Task.Wait(TimeSpan.FromSeconds(10)), "not discovered");
-                Device device = added.Task.Result;
+                Device device = await added.Task.WaitAsync(TimeSpan.FromSeconds(10));
                 Assert.Equal(standIn.Name, device.Name);
                 Assert.Equal(standIn.Serial, device.SerialNumber);
                 Assert.Equal(2, device.PortCount);
                 Assert.Single(API.Devices, device);
 
                 standIn.Stop();
-                Assert.True(removed.Task.Wait(TimeSpan.FromSeconds(20)), "not removed");
-                Assert.Same(device, removed.Task.Result);
+                Assert.Same(device, await removed.Task.WaitAsync(TimeSpan.FromSeconds(20)));
                 Assert.Empty(API.Devices);
             }
             finally

@@ -57,6 +57,10 @@ namespace ZalveRex.Genius.AG.Utility.Views
                 case "Inhibit":
                     RaisePropertyChanged("Inhibit");
                     break;
+                case "Freq":
+                case "Nickname":
+                    RaisePropertyChanged("Nickname");
+                    break;
             }
         }
         public void Dispose()
