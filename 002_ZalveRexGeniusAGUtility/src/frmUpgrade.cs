@@ -92,7 +92,7 @@ namespace ZalveRex.Genius.AG.Utility
             }
             catch (Exception ex)
             {
-                statusLabel.Text = "Upgrade failed: " + App.ExtractException(ex);
+                statusLabel.Text = "Upgrade failed: " + ex.Message;
             }
         }
 
