@@ -41,6 +41,12 @@ namespace ZalveRex.Genius.AG.Utility
             // -d/--debug adds a console listener during parsing.
             Debug.Listeners.Clear();
 
+            // load registry
+            Debug.WriteLine("Opening registry");
+            // CreateSubKey opens the key or creates it, so Registry is set before -s writes
+            // AutoConnect during parsing and before AutoConnect is read below.
+            Registry = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\BRATALIN Signature\\Antenna Genius");
+
             OptionSet opts = new OptionSet()
             {
                 { "s=", "Serial number", s => { SerialNumber = s; AutoConnect = true; } },
@@ -67,16 +73,11 @@ namespace ZalveRex.Genius.AG.Utility
                 M = new Mutex(true, "AntennaGeniusDesktop");
             }
 
-            // load registry
-            Debug.WriteLine("Opening registry");
-            // CreateSubKey opens the key or creates it, so Registry is set before AutoConnect is
-            // first read below.
-            Registry = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\BRATALIN Signature\\Antenna Genius");
-
-            // SerialNumber is null when no value is stored, because GetValue has no default here.
+            // A serial given with -s is kept. Otherwise SerialNumber is null when no value is
+            // stored, because GetValue has no default here.
             if (AutoConnect)
             {
-                SerialNumber = (string)Registry.GetValue("SerialNumber");
+                SerialNumber = SerialNumber ?? (string)Registry.GetValue("SerialNumber");
                 // The cast needs a DWORD value. A missing value gives 0, which means the A + B
                 // layout.
                 Ports = (int)Registry.GetValue("Ports", 0);

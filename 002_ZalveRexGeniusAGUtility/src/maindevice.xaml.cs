@@ -124,11 +124,14 @@ namespace ZalveRex.Genius.AG.Utility
         }
 
         /// <summary>
-        /// The port control is built once. Later DeviceReady events keep the existing control.
+        /// The port control is built once. Later DeviceReady events keep the existing control and
+        /// redraw its outputs.
         /// </summary>
         private void Device_DeviceReady(Device device)
         {
-            if (_control == null)
+            if (_control != null)
+                Dispatcher.Invoke(() => _control.RefreshOutputs());
+            else
             {
                 Dispatcher.Invoke(() =>
                 {
@@ -286,12 +289,11 @@ namespace ZalveRex.Genius.AG.Utility
                         Topmost = false;
                         _relays?.Hide();
                         _control.CloseOutputs();
-                        // On OK the port subscription is renewed. On cancel the current outputs
-                        // are redrawn.
+                        // On OK the port subscription is renewed. The outputs are redrawn whatever
+                        // the result.
                         if (new Settings(_device).ShowDialog() ?? false)
                             _device.SendCommand("sub port all");
-                        else
-                            _control.RefreshOutputs();
+                        _control.RefreshOutputs();
                         _relays?.Show();
                         Topmost = top;
                     });
