@@ -1,5 +1,5 @@
 using Flex.UiWpfFramework.Mvvm;
-using System.Diagnostics;
+using ZalveRex.Genius.Library;
 
 namespace ZalveRex.Genius.AG.Client
 {
@@ -32,28 +32,21 @@ namespace ZalveRex.Genius.AG.Client
 		/// </summary>
 		public void StatusUpdate(string s)
 		{
-			foreach (string token in s.Split(' '))
+			foreach (var pair in StringHelper.KeyValuePairs(s, "AG::StatusUpdate"))
 			{
-				string[] pair = token.Split('=');
-				if (pair.Length != 2)
-				{
-					Debug.WriteLine("AG::StatusUpdate: Invalid key/value pair (" + token + ")");
-					continue;
-				}
-
-				switch (pair[0])
+				switch (pair.Key)
 				{
 					case "serial":
-						Set("Serial", ref _serial, pair[1]);
+						Set("Serial", ref _serial, pair.Value);
 						break;
 					case "version":
-						Set("Version", ref _version, pair[1]);
+						Set("Version", ref _version, pair.Value);
 						break;
 					case "status":
-						Set("Status", ref _status, pair[1]);
+						Set("Status", ref _status, pair.Value);
 						break;
 					case "mode":
-						Set("Mode", ref _mode, pair[1]);
+						Set("Mode", ref _mode, pair.Value);
 						break;
 				}
 			}

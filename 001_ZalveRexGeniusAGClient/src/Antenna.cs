@@ -1,5 +1,4 @@
 using Flex.UiWpfFramework.Mvvm;
-using System.Diagnostics;
 using System.Globalization;
 using ZalveRex.Genius.Library;
 
@@ -60,19 +59,12 @@ namespace ZalveRex.Genius.AG.Client
 		/// </summary>
 		public void StatusUpdate(string s)
 		{
-			foreach (string token in s.Split(' '))
+			foreach (var pair in StringHelper.KeyValuePairs(s, "Antenna::StatusUpdate"))
 			{
-				string[] pair = token.Split('=');
-				if (pair.Length != 2)
-				{
-					Debug.WriteLine("Antenna::StatusUpdate: Invalid key/value pair (" + token + ")");
-					continue;
-				}
-
-				string value = pair[1];
+				string value = pair.Value;
 				ushort mask;
 				ushort.TryParse(value, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out mask);
-				switch (pair[0])
+				switch (pair.Key)
 				{
 					case "name":
 						Set("Name", ref _name, value.Replace('_', ' '));

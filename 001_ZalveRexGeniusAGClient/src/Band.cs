@@ -1,5 +1,4 @@
 using Flex.UiWpfFramework.Mvvm;
-using System.Diagnostics;
 using System.Globalization;
 using ZalveRex.Genius.Library;
 
@@ -41,19 +40,12 @@ namespace ZalveRex.Genius.AG.Client
 		/// </summary>
 		public void StatusUpdate(string s)
 		{
-			foreach (string token in s.Split(' '))
+			foreach (var pair in StringHelper.KeyValuePairs(s, "Band::StatusUpdate"))
 			{
-				string[] pair = token.Split('=');
-				if (pair.Length != 2)
-				{
-					Debug.WriteLine("Band::StatusUpdate: Invalid key/value pair (" + token + ")");
-					continue;
-				}
-
-				string value = pair[1];
+				string value = pair.Value;
 				decimal freq;
 				decimal.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out freq);
-				switch (pair[0])
+				switch (pair.Key)
 				{
 					case "name":
 						Set("Name", ref _name, value.Replace('_', ' '));

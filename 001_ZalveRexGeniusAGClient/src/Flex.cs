@@ -1,5 +1,4 @@
 using Flex.UiWpfFramework.Mvvm;
-using System.Diagnostics;
 using ZalveRex.Genius.Library;
 
 namespace ZalveRex.Genius.AG.Client
@@ -40,25 +39,18 @@ namespace ZalveRex.Genius.AG.Client
 		/// </summary>
 		public void StatusUpdate(string s)
 		{
-			foreach (string token in s.Split(' '))
+			foreach (var pair in StringHelper.KeyValuePairs(s, "Flex::StatusUpdate"))
 			{
-				string[] pair = token.Split('=');
-				if (pair.Length != 2)
-				{
-					Debug.WriteLine("Flex::StatusUpdate: Invalid key/value pair (" + token + ")");
-					continue;
-				}
-
-				switch (pair[0])
+				switch (pair.Key)
 				{
 					case "serial":
-						Set("Serial", ref _serial, pair[1]);
+						Set("Serial", ref _serial, pair.Value);
 						break;
 					case "antenna":
-						Set("Antenna", ref _antenna, pair[1]);
+						Set("Antenna", ref _antenna, pair.Value);
 						break;
 					case "ptt":
-						Set("PTT", ref _ptt, pair[1]);
+						Set("PTT", ref _ptt, pair.Value);
 						break;
 				}
 			}

@@ -1,5 +1,5 @@
 using Flex.UiWpfFramework.Mvvm;
-using System.Diagnostics;
+using ZalveRex.Genius.Library;
 
 namespace ZalveRex.Genius.AG.Client
 {
@@ -26,22 +26,15 @@ namespace ZalveRex.Genius.AG.Client
 		/// </summary>
 		public void StatusUpdate(string s)
 		{
-			foreach (string token in s.Split(' '))
+			foreach (var pair in StringHelper.KeyValuePairs(s, "FlexRadio::StatusUpdate"))
 			{
-				string[] pair = token.Split('=');
-				if (pair.Length != 2)
-				{
-					Debug.WriteLine("FlexRadio::StatusUpdate: Invalid key/value pair (" + token + ")");
-					continue;
-				}
-
-				switch (pair[0])
+				switch (pair.Key)
 				{
 					case "serial":
-						Set("Serial", ref _serial, pair[1]);
+						Set("Serial", ref _serial, pair.Value);
 						break;
 					case "nickname":
-						Set("Nickname", ref _nickname, pair[1].Replace('_', ' '));
+						Set("Nickname", ref _nickname, pair.Value.Replace('_', ' '));
 						break;
 				}
 			}

@@ -1,9 +1,9 @@
 using Flex.UiWpfFramework.Mvvm;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
+using ZalveRex.Genius.Library;
 
 namespace ZalveRex.Genius.AG.Client
 {
@@ -53,17 +53,10 @@ namespace ZalveRex.Genius.AG.Client
 		/// </summary>
 		public void StatusUpdate(string s)
 		{
-			foreach (string token in s.Split(' '))
+			foreach (var pair in StringHelper.KeyValuePairs(s, "Group::StatusUpdate"))
 			{
-				string[] pair = token.Split('=');
-				if (pair.Length != 2)
-				{
-					Debug.WriteLine("Group::StatusUpdate: Invalid key/value pair (" + token + ")");
-					continue;
-				}
-
-				string value = pair[1];
-				switch (pair[0])
+				string value = pair.Value;
+				switch (pair.Key)
 				{
 					case "name":
 						Set("Name", ref _name, value.Replace('_', ' '));

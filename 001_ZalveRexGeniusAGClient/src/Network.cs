@@ -1,5 +1,5 @@
 using Flex.UiWpfFramework.Mvvm;
-using System.Diagnostics;
+using ZalveRex.Genius.Library;
 
 namespace ZalveRex.Genius.AG.Client
 {
@@ -28,31 +28,24 @@ namespace ZalveRex.Genius.AG.Client
 		/// </summary>
 		public void StatusUpdate(string s)
 		{
-			foreach (string token in s.Split(' '))
+			foreach (var pair in StringHelper.KeyValuePairs(s, "Network::StatusUpdate"))
 			{
-				string[] pair = token.Split('=');
-				if (pair.Length != 2)
-				{
-					Debug.WriteLine("Network::StatusUpdate: Invalid key/value pair (" + token + ")");
-					continue;
-				}
-
-				switch (pair[0])
+				switch (pair.Key)
 				{
 					case "dhcp":
-						DHCP = pair[1] == "1";
+						DHCP = pair.Value == "1";
 						break;
 					case "address":
-						Address = pair[1];
+						Address = pair.Value;
 						break;
 					case "netmask":
-						Netmask = pair[1];
+						Netmask = pair.Value;
 						break;
 					case "gateway":
-						Gateway = pair[1];
+						Gateway = pair.Value;
 						break;
 					case "auth":
-						Auth = pair[1];
+						Auth = pair.Value;
 						break;
 				}
 			}

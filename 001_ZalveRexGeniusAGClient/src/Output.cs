@@ -1,6 +1,5 @@
 using Flex.UiWpfFramework.Mvvm;
 using System.Collections;
-using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using ZalveRex.Genius.Library;
@@ -61,17 +60,10 @@ namespace ZalveRex.Genius.AG.Client
 		/// </summary>
 		public void StatusUpdate(string s)
 		{
-			foreach (string token in s.Split(' '))
+			foreach (var pair in StringHelper.KeyValuePairs(s, "Output::StatusUpdate"))
 			{
-				string[] pair = token.Split('=');
-				if (pair.Length != 2)
-				{
-					Debug.WriteLine("Output::StatusUpdate: Invalid key/value pair (" + token + ")");
-					continue;
-				}
-
-				string value = pair[1];
-				switch (pair[0])
+				string value = pair.Value;
+				switch (pair.Key)
 				{
 					case "group":
 						int.TryParse(value, out _group);

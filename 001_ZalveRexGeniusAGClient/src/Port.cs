@@ -1,6 +1,6 @@
 using Flex.UiWpfFramework.Mvvm;
 using System;
-using System.Diagnostics;
+using ZalveRex.Genius.Library;
 
 namespace ZalveRex.Genius.AG.Client
 {
@@ -110,18 +110,11 @@ namespace ZalveRex.Genius.AG.Client
 		/// </summary>
 		public void StatusUpdate(string s)
 		{
-			foreach (string token in s.Split(' '))
+			foreach (var pair in StringHelper.KeyValuePairs(s, "Port::StatusUpdate"))
 			{
-				string[] pair = token.Split('=');
-				if (pair.Length != 2)
-				{
-					Debug.WriteLine("Port::StatusUpdate: Invalid key/value pair (" + token + ")");
-					continue;
-				}
-
-				string value = pair[1];
+				string value = pair.Value;
 				int number;
-				switch (pair[0])
+				switch (pair.Key)
 				{
 					case "auto":
 						Set("Auto", ref _auto, value == "1");

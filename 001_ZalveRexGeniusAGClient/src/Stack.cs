@@ -1,5 +1,5 @@
 using Flex.UiWpfFramework.Mvvm;
-using System.Diagnostics;
+using ZalveRex.Genius.Library;
 
 namespace ZalveRex.Genius.AG.Client
 {
@@ -22,26 +22,19 @@ namespace ZalveRex.Genius.AG.Client
 		/// </summary>
 		public void StatusUpdate(string s)
 		{
-			foreach (string token in s.Split(' '))
+			foreach (var pair in StringHelper.KeyValuePairs(s, "Stack::StatusUpdate"))
 			{
-				string[] pair = token.Split('=');
-				if (pair.Length != 2)
-				{
-					Debug.WriteLine("Stack::StatusUpdate: Invalid key/value pair (" + token + ")");
-					continue;
-				}
-
-				switch (pair[0])
+				switch (pair.Key)
 				{
 					case "in_use":
-						InUse = pair[1] == "1";
+						InUse = pair.Value == "1";
 						break;
 					case "serial":
-						Serial = pair[1];
+						Serial = pair.Value;
 						break;
 					case "mode":
 						int mode;
-						if (int.TryParse(pair[1], out mode))
+						if (int.TryParse(pair.Value, out mode))
 							Mode = mode;
 						break;
 				}

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.Text;
 
@@ -26,6 +28,24 @@ namespace ZalveRex.Genius.Library
                     sb.Append(c);
             }
             return sb.ToString();
+        }
+
+        /// <summary>
+        /// Splits "key=value key=value" into its pairs. A token that is not one key=value pair is
+        /// skipped with a Debug line naming the caller, e.g. "Port::StatusUpdate".
+        /// </summary>
+        public static IEnumerable<KeyValuePair<string, string>> KeyValuePairs(string s, string caller)
+        {
+            foreach (string token in s.Split(' '))
+            {
+                string[] pair = token.Split('=');
+                if (pair.Length != 2)
+                {
+                    Debug.WriteLine(caller + ": Invalid key/value pair (" + token + ")");
+                    continue;
+                }
+                yield return new KeyValuePair<string, string>(pair[0], pair[1]);
+            }
         }
 
         /// <summary>
