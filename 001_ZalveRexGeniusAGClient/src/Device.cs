@@ -318,6 +318,8 @@ namespace ZalveRex.Genius.AG.Client
 			foreach (string val in vals)
 			{
 				string[] pair = val.Split('=');
+				if (pair.Length < 2)
+					continue;
 
 				var tok = pair[0].Trim();
 				var value = pair[1].Trim();
@@ -894,9 +896,13 @@ namespace ZalveRex.Genius.AG.Client
 		{
 			// Sequence numbers cycle 1 to 254: at 254 the counter resets to 0 and the increment
 			// yields 1. Zero is never produced here, so a return value of 0 from the send methods
-			// means the command was not sent.
-			if (_cmdSequenceNumber == 254) _cmdSequenceNumber = 0;
-			return Interlocked.Increment(ref _cmdSequenceNumber);
+			// means the command was not sent. The keepalive timer sends from its own thread, so
+			// the check and the increment go under one lock.
+			lock (_replyTable)
+			{
+				if (_cmdSequenceNumber == 254) _cmdSequenceNumber = 0;
+				return Interlocked.Increment(ref _cmdSequenceNumber);
+			}
 		}
 
 		//sends the command on the control channel
@@ -1059,6 +1065,8 @@ namespace ZalveRex.Genius.AG.Client
 
 		private void OnFlexGet(int seq, uint resp_val, string s)
 		{
+			if (resp_val != 0) return;
+
 			var tokens = s.Split(' ');
 			int index;
 			if(int.TryParse(tokens[1], out index))

@@ -83,9 +83,10 @@ namespace ZalveRex.Genius.AG.Client
         #region Stopped
         public static void Stop()
         {
-            // Threads notice this only on their next loop pass; the receiver may stay blocked in
-            // Receive until another datagram arrives.
+            // Threads notice this on their next loop pass; closing the socket ends the receiver's
+            // blocked Receive, so it leaves at once without waiting for another datagram.
             active = false;
+            udp?.Close();
         }
         #endregion
 
@@ -135,7 +136,7 @@ namespace ZalveRex.Genius.AG.Client
             // close the udp
             if (udp != null)
             {
-                // Only the receiver closes the socket, so the sender may hit a closed or null
+                // Stop and the receiver close the socket, so the sender may hit a closed or null
                 // socket; its catch absorbs that until it sees active is false.
                 udp.Close();
                 udp = null;

@@ -1,9 +1,13 @@
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using Nito.AsyncEx;
 using Xunit;
+using ZalveRex.Genius.AG.Client.Protocols;
 
 namespace ZalveRex.Genius.AG.Client.Tests
 {
@@ -39,6 +43,36 @@ namespace ZalveRex.Genius.AG.Client.Tests
             Port first = Assert.Single(device.PortList);
             Assert.Equal((3, PortBandSourceType.FLEX, "Shack 6600"), (first.RXAnt, first.Source, first.Nickname));
             Assert.True(device.Connected);
+
+            // An error reply with no text to "flex get" (seq 2, after "info get") is skipped too.
+            rig.Run(device.GetFlex);
+            Send("R2|50000002|\nM01000000|After\n");
+            rig.Until(() => rig.Messages.Any(m => m.Severity == Device.MessageSeverity.Warning));
+            Assert.Empty(device.FlexList);
+        }
+
+        [Fact]
+        public async Task DisconnectDuringAReadEndsTheLinkWithoutThePause()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var link = new TcpCommandCommunication(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+            var states = new BlockingCollection<string>();
+            link.IsConnectedChanged += (connected, text) => states.Add(connected ? "up" : text);
+            using var thread = new AsyncContextThread();
+            await thread.Factory.Run(link.Connect);
+            using TcpClient peer = listener.AcceptTcpClient();
+            listener.Stop();
+            Assert.True(states.TryTake(out string up, 5000));
+            Assert.Equal("up", up);
+
+            await thread.Factory.Run(link.Disconnect);
+            // The failed read, then the worker's end, both well inside the five-second pause.
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(states.TryTake(out string down, 3000));
+                Assert.NotEqual("Reconnecting...", down);
+            }
         }
     }
 }

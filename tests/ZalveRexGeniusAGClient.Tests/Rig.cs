@@ -43,9 +43,15 @@ namespace ZalveRex.Genius.AG.Client.Tests
             return device;
         }
 
-        public void Run(Action action) => _thread.Factory.Run(action).Wait();
+        public void Run(Action action) => Get(() => { action(); return true; });
 
-        public T Get<T>(Func<T> read) => _thread.Factory.Run(read).Result;
+        public T Get<T>(Func<T> read)
+        {
+            Task<T> task = _thread.Factory.Run(read);
+            // A handler that throws ends the context's thread: fail then instead of waiting forever.
+            Assert.True(task.Wait(TimeSpan.FromSeconds(10)), "the devices' thread stopped");
+            return task.Result;
+        }
 
         /// <summary>
         /// Waits for a ping's reply: the device answers in order, so all that came before is in.

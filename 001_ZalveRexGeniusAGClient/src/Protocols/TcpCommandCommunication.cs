@@ -70,16 +70,14 @@ namespace ZalveRex.Genius.AG.Client.Protocols
         {
             try
             {
-                if (_client != null)
+                // The worker may drop the client at any moment, so it is read once. Closing it
+                // ends the worker's read at once, without waiting for the lock; the worker then
+                // sees a null client and opens a new connection.
+                TcpClient client = _client;
+                if (client != null)
                 {
-                    // Locking the client object makes the close wait until the worker leaves its
-                    // read block; the worker then sees a null client and opens a new connection.
-                    lock (_client)
-                    {
-                        _client.Close();
-                        _client.Dispose();
-                        _client = null;
-                    }
+                    _client = null;
+                    client.Close();
                     _error = "Reconnecting...";
                     _worker.ReportProgress((int)Status.Disconnected, _error);
                 }
@@ -93,6 +91,9 @@ namespace ZalveRex.Genius.AG.Client.Protocols
         {
             byte[] rbuf = new byte[TCP_READ_BUFFER_SIZE];
             string incp = "";
+            // One decoder for the whole stream keeps a character split across two reads whole.
+            Decoder decoder = Encoding.UTF8.GetDecoder();
+            char[] cbuf = new char[Encoding.UTF8.GetMaxCharCount(TCP_READ_BUFFER_SIZE)];
 
             // Runs until Disconnect cancels; any failure drops the client and the next loop pass
             // reconnects.
@@ -118,7 +119,7 @@ namespace ZalveRex.Genius.AG.Client.Protocols
                         // same reconnect path as other errors.
                         if (ret == 0)
                             throw new IOException("Connection closed by remote host.");
-                        incp += Encoding.UTF8.GetString(rbuf, 0, ret);
+                        incp += new string(cbuf, 0, decoder.GetChars(rbuf, 0, ret, cbuf, 0));
                         bool working = true;
                         while (working)
                         {
@@ -153,6 +154,11 @@ namespace ZalveRex.Genius.AG.Client.Protocols
                         _error = x.Message;
                         _worker.ReportProgress((int)Status.Disconnected, _error);
                     }
+
+                    // A Disconnect closed the socket under the read: the worker ends now, without
+                    // the pause.
+                    if (_worker.CancellationPending)
+                        break;
 
                     // take a BREAK...
                     Thread.Sleep(5000);
@@ -219,15 +225,15 @@ namespace ZalveRex.Genius.AG.Client.Protocols
 
         public void Disconnect()
         {
+            // Cancelled first, so the worker sees it once closing the socket unblocks a pending
+            // read, without waiting for the timeout.
+            _worker?.CancelAsync();
             try
             {
-                // Closing the socket unblocks a pending read so the worker reaches its
-                // cancellation check without waiting for the timeout.
                 if (_client != null)
                     _client.Close();
             }
             catch { }
-            _worker?.CancelAsync();
         }
         /// <summary>
         /// Write msg to the TCP stream
