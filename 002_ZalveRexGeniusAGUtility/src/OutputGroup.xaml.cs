@@ -19,7 +19,7 @@ namespace ZalveRex.Genius.AG.Utility
 
         /// <summary>
         /// Each access opens or creates a registry subkey named by the device serial number, so
-        /// each device keeps its own panel positions.
+        /// each device keeps its own panel positions. Callers close the key after use.
         /// </summary>
         internal RegistryKey _registry { get { return App.Registry.CreateSubKey(_device.SerialNumber); } }
 
@@ -40,7 +40,9 @@ namespace ZalveRex.Genius.AG.Utility
             {
                 // A missing or malformed value makes Point.Parse throw, and the empty catch then
                 // leaves the default startup placement.
-                string loc = (string)_registry.GetValue(string.Format("OutputGroup_{0}", _group.Index), null); ;
+                string loc;
+                using (RegistryKey key = _registry)
+                    loc = (string)key.GetValue(string.Format("OutputGroup_{0}", _group.Index), null);
                 Point spot = Point.Parse(loc);
                 // The saved spot is used only if it lies on a current screen, so the panel cannot
                 // open out of view.
@@ -110,7 +112,8 @@ namespace ZalveRex.Genius.AG.Utility
             Dispatcher.Invoke(() =>
             {
                 LocationUpdated = false;
-                _registry.SetValue(string.Format("OutputGroup_{0}", _group.Index), new Point(Top, Left).ToString(CultureInfo.InvariantCulture));
+                using (RegistryKey key = _registry)
+                    key.SetValue(string.Format("OutputGroup_{0}", _group.Index), new Point(Top, Left).ToString(CultureInfo.InvariantCulture));
             });
         }
 

@@ -23,7 +23,8 @@ namespace ZalveRex.Genius.AG.Utility
         private SettingsViewModel.OutputItem _output;
 
         /// <summary>
-        /// Each access opens or creates a subkey named after the device serial number.
+        /// Each access opens or creates a subkey named after the device serial number; callers close
+        /// it after use.
         /// </summary>
         internal RegistryKey _registry => App.Registry.CreateSubKey(_device.SerialNumber);
         public List<OutputRelay> Relays { get; set; }
@@ -46,7 +47,9 @@ namespace ZalveRex.Genius.AG.Utility
             {
                 // A missing or malformed value makes Point.Parse throw, and the catch keeps the
                 // default startup location.
-                var data = (string)_registry.GetValue("OutputRelays", null);
+                string data;
+                using (RegistryKey key = _registry)
+                    data = (string)key.GetValue("OutputRelays", null);
                 var pos = Point.Parse(data);
 
                 WindowStartupLocation = WindowStartupLocation.Manual;
@@ -59,6 +62,8 @@ namespace ZalveRex.Genius.AG.Utility
             PopulateOutputs();
             RefreshOutputs();
             _device.PropertyChanged += _device_PropertyChanged;
+            // The device outlives this window, so the handler goes with it.
+            Closed += (ss, ee) => _device.PropertyChanged -= _device_PropertyChanged;
 
             btnSave.Visibility = btnCancel.Visibility = Visibility.Hidden;
         }
@@ -159,7 +164,8 @@ namespace ZalveRex.Genius.AG.Utility
         Dispatcher.Invoke(() =>
             {
                 LocationUpdated = false;
-                _registry.SetValue("OutputRelays", new Point(Top, Left).ToString(CultureInfo.InvariantCulture));
+                using (RegistryKey key = _registry)
+                    key.SetValue("OutputRelays", new Point(Top, Left).ToString(CultureInfo.InvariantCulture));
             }); 
         }
 

@@ -196,12 +196,12 @@ namespace ZalveRex.Genius.AG.Utility
         public string ToHex(BitArray bits)
         {
             // Length/8 + 1 bytes always covers every bit. Example: bits 0 and 9 of 16 fill bytes
-            // 01 02 00, which are reversed to "000201" and trimmed to "201".
+            // 01 02 00, which are reversed to "000201" and trimmed to "201"; no bit set gives "0".
             byte[] ret = new byte[(bits?.Length ?? -1) / 8 + 1];
             bits?.CopyTo(ret, 0);
 
             var hex = BitConverter.ToString(Enumerable.Reverse(ret).ToArray()).Replace("-", "").TrimStart(new char[] { '0' });
-            return hex;
+            return hex == "" ? "0" : hex;
         }
 
         private void Border_Unloaded(object sender, RoutedEventArgs e)

@@ -32,6 +32,7 @@ namespace ZalveRex.Genius.AG.Utility
         internal Microsoft.Win32.RegistryKey _registry;
         OutputRelays _relays;
         IDeviceControl _control;
+        System.Timers.Timer _timer;
         public bool LocationUpdated { get; set; }
 
         public MainDevice(Device device, int port)
@@ -58,15 +59,17 @@ namespace ZalveRex.Genius.AG.Utility
             Width = port == 0 ? 170 : 130;
 
             // Load position from registry - 
-            var timer = new System.Timers.Timer(1000) { AutoReset = true, Enabled = true };
+            _timer = new System.Timers.Timer(1000) { AutoReset = true, Enabled = true };
             // Elapsed runs on a pool thread once a second. Many LocationChanged events collapse
-            // into at most one registry write per tick, for this window and the relay window.
-            timer.Elapsed += (ss, ee) =>
+            // into at most one registry write per tick, for this window and the relay window. The
+            // relay window is read once, as it may close on the UI thread meanwhile.
+            _timer.Elapsed += (ss, ee) =>
             {
                 if (LocationUpdated)
                     SaveLocation();
-                if (_relays != null && _relays.LocationUpdated)
-                    _relays.SaveLocation();
+                var relays = _relays;
+                if (relays != null && relays.LocationUpdated)
+                    relays.SaveLocation();
             };
             // A missing or unparsable Location throws and is ignored, leaving the default startup
             // location.
@@ -250,11 +253,17 @@ namespace ZalveRex.Genius.AG.Utility
         {
             _control?.CloseOutputs();
             _relays?.Close();
+            // The save timer ends with the window, so a move it has not saved yet is saved here.
+            _timer.Dispose();
+            if (LocationUpdated)
+                SaveLocation();
             // Handlers are removed before Disconnect so the resulting notifications do not reach a
             // closing window.
             _device.DeviceReady -= Device_DeviceReady;
             _device.PropertyChanged -= Device_PropertyChanged;
+            _device.MessageReceived -= Device_MessageReceived;
             _device.Disconnect();
+            _registry.Close();
 
             // MainWindow is reassigned before this window finishes closing, so Main is shown
             // instead of the application ending.

@@ -52,6 +52,11 @@ namespace ZalveRex.Genius.AG.Utility.Tests
                 rig.Sync();
                 Assert.True(View(7).IsAvailable);
                 Assert.False(twenty.IsAvailable);
+
+                // A band change tells the view whether the antenna is on the new band at all.
+                raised.Clear();
+                rig.Run(() => port.Band = PortBandType.BAND_3);
+                Assert.Contains("IsAccessible", raised);
             }
         }
 
@@ -113,6 +118,12 @@ namespace ZalveRex.Genius.AG.Utility.Tests
                     CultureInfo.CurrentCulture = culture;
                 }
                 Assert.Equal("20m", view.BandName);
+                Assert.Contains("Nickname", raised);
+
+                // A new frequency on the same source is shown too.
+                raised.Clear();
+                rig.Input("freq 1 14075000");
+                rig.Until(() => port.Freq == 14075000);
                 Assert.Contains("Nickname", raised);
             }
         }

@@ -27,6 +27,7 @@ namespace ZalveRex.Genius.AG.Utility.Controls
         /// </summary>
         private static int _buttonHeight = 35;
         private Hotkeys _hotkeys;
+        private Timer _timer;
 
         #endregion Private Fields
 
@@ -60,13 +61,14 @@ namespace ZalveRex.Genius.AG.Utility.Controls
             _portB.PropertyChanged += Port_PropertyChanged;
 
             // Saves moved output window positions every second. The handler runs on a pool thread,
-            // and any exception is swallowed so the timer keeps running.
-            Timer timer = new Timer(1000) { AutoReset = true, Enabled = true };
-            timer.Elapsed += (ss, ee) =>
+            // so the save runs on the UI thread, which owns the windows and the dictionary; any
+            // exception is swallowed so the timer keeps running.
+            _timer = new Timer(1000) { AutoReset = true, Enabled = true };
+            _timer.Elapsed += (ss, ee) =>
             {
                 try
                 {
-                    SaveOutputs();
+                    Dispatcher.Invoke(new Action(SaveOutputs));
                 }
                 catch
                 {
@@ -286,15 +288,34 @@ namespace ZalveRex.Genius.AG.Utility.Controls
         }
 
         /// <summary>
-        /// Unhooks the keyboard and port events. The AntennaListUpdated handler and the save timer
-        /// stay attached.
+        /// A control loaded again takes back what Unloaded released and catches up on what it
+        /// missed; on the first load all is still in place.
+        /// </summary>
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (_timer.Enabled)
+                return;
+            _device.AntennaListUpdated += _device_AntennaListUpdated;
+            _device.OutputReload += _device_OutputReload;
+            _portA.PropertyChanged += Port_PropertyChanged;
+            _portB.PropertyChanged += Port_PropertyChanged;
+            _hotkeys.HookKeyboard();
+            _timer.Start();
+            RefreshAntennas();
+            RefreshOutputs();
+        }
+
+        /// <summary>
+        /// Unhooks the keyboard, the device and port events and stops the save timer.
         /// </summary>
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            _device.AntennaListUpdated -= _device_AntennaListUpdated;
             _device.OutputReload -= _device_OutputReload;
             _portA.PropertyChanged -= Port_PropertyChanged;
             _portB.PropertyChanged -= Port_PropertyChanged;
             _hotkeys.UnhookKeyboard();
+            _timer.Stop();
         }
     }
 }

@@ -27,6 +27,7 @@ namespace ZalveRex.Genius.AG.Utility.Controls
         private PortViewModel _view;
         private Dictionary<int, OutputGroup> _outputs;
         private Hotkeys _hotkeys;
+        private Timer _timer;
 
 //This Initiialization and resource manipulation
 //----------------------
@@ -71,14 +72,15 @@ namespace ZalveRex.Genius.AG.Utility.Controls
 
             _port.PropertyChanged += Port_PropertyChanged; //Antenna and Band changes both trigger output refresh
             
-            // Every second, windows whose location changed are saved; exceptions are swallowed so
-            // a failed save is tried again on the next tick.
-            Timer t = new Timer(1000) { AutoReset = true, Enabled = true };
-            t.Elapsed += (ss, ee) =>
+            // Every second, windows whose location changed are saved, on the UI thread that owns
+            // them and the dictionary; exceptions are swallowed so a failed save is tried again on
+            // the next tick.
+            _timer = new Timer(1000) { AutoReset = true, Enabled = true };
+            _timer.Elapsed += (ss, ee) =>
             {
                 try
                 {
-                    SaveOutputs();
+                    this.Dispatcher.Invoke(SaveOutputs);
                 }
                 catch { }
             };
@@ -303,14 +305,32 @@ namespace ZalveRex.Genius.AG.Utility.Controls
             }
         }
 //
+        // A control loaded again takes back what Unloaded released and catches up on what it
+        // missed; on the first load all is still in place.
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (_timer.Enabled)
+                return;
+            _device.AntennaListUpdated += _device_AntennaListUpdated;
+            _device.OutputReload += _device_OutputReload;
+            _port.PropertyChanged += Port_PropertyChanged;
+            this.DataContext = _view = new PortViewModel(_port);
+            _hotkeys.HookKeyboard();
+            _timer.Start();
+            RefreshAntennas();
+            RefreshOutputs();
+        }
+//
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            _device.AntennaListUpdated -= _device_AntennaListUpdated;
             _device.OutputReload -= _device_OutputReload;
             _port.PropertyChanged -= Port_PropertyChanged;
 
             _view.Dispose();
 
             _hotkeys.UnhookKeyboard();
+            _timer.Stop();
         }
     }
 }

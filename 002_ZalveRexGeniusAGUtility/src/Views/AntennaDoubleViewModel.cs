@@ -79,6 +79,13 @@ namespace ZalveRex.Genius.AG.Utility.Views
         case "Name":
           RaisePropertyChanged("Name");
           break;
+        case "RX":
+        case "TX":
+        case "Inband":
+          RaisePropertyChanged("IsAvailable_A");
+          RaisePropertyChanged("IsAvailable_B");
+          RaisePropertyChanged("IsAvailable");
+          break;
       }
     }
 

@@ -83,16 +83,17 @@ namespace ZalveRex.Genius.AG.Utility.Views
 
         private void _antenna_PropertyChanged(object sender, global::System.ComponentModel.PropertyChangedEventArgs e)
         {
-            // Antenna RX changes raise nothing here, so IsAvailable and IsAccessible are not
-            // refreshed by them.
             switch(e.PropertyName)
             {
                 case "Name":
                     RaisePropertyChanged("Name");
                     break;
+                case "RX":
                 case "TX":
                 case "Inband":
+                    RaisePropertyChanged("IsAvailable");
                     RaisePropertyChanged("IsTXAvailable");
+                    RaisePropertyChanged("IsAccessible");
                     break;
             }
         }
@@ -108,6 +109,7 @@ namespace ZalveRex.Genius.AG.Utility.Views
                 case "Band":
                     RaisePropertyChanged("IsAvailable");
                     RaisePropertyChanged("IsTXAvailable");
+                    RaisePropertyChanged("IsAccessible");
                     break;
                 case "TX":
                     RaisePropertyChanged("IsAvailable");

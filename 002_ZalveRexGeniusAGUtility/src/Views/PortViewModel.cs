@@ -24,10 +24,9 @@ namespace ZalveRex.Genius.AG.Utility.Views
         public string BandName { get { return _port.Device.FindBandByIndex((int)_port.Band).Name; } }
         /// <summary>
         /// Shows the rig nickname and frequency only when the band comes from the rig and a
-        /// frequency above zero is known; e.g. 14074000 shows as "14,074.000KHz" with integer
-        /// division.
+        /// frequency above zero is known; e.g. 14074500 shows as "14,074.500KHz".
         /// </summary>
-        public string Nickname { get { return _port.Source == PortBandSourceType.FLEX ? _port.Freq > 0 ? string.Format("{0} @ {1:N3}KHz", _port.Nickname, _port.Freq / 1000) : null : null; } }
+        public string Nickname { get { return _port.Source == PortBandSourceType.FLEX ? _port.Freq > 0 ? string.Format("{0} @ {1:N3}KHz", _port.Nickname, _port.Freq / 1000m) : null : null; } }
         public bool Inband { get { return _port.Inband; } }
         public bool Inhibit { get { return _port.Inhibit; } }
         /// <summary>
@@ -56,6 +55,9 @@ namespace ZalveRex.Genius.AG.Utility.Views
                     break;
                 case "Inhibit":
                     RaisePropertyChanged("Inhibit");
+                    break;
+                case "Inband":
+                    RaisePropertyChanged("Inband");
                     break;
                 case "Freq":
                 case "Nickname":
