@@ -159,8 +159,8 @@ namespace ZalveRex.Genius.AG.Client.Tests
                 device.InitOutputs();
                 device.SendCommand("group set {0} in_use=1 name={1} mode={2} {3}={4} allow_none={5}", 1, "Rx_Loops", GroupModeType.BAND, "bands", "30", "0");
                 device.SendCommand("group set {0} in_use=1 name={1} mode={2} {3}={4} allow_none={5}", 2, "Amp", GroupModeType.ANT, "antenna", "1", "1");
-                device.SendCommand("output set {0} in_use=1 group={1} name={2} mask={3} state={4} hotkey={5} trx={6}", 1, 1, "Loop_N", "205", "201", "", "1");
-                device.SendCommand("output set {0} in_use=1 group={1} name={2} mask={3} state={4} hotkey={5} trx={6}", 2, 2, "Amp_on", "1", "", "20041", "0");
+                device.SendCommand("output set {0} in_use=1 group={1} name={2} mask={3} state={4} hotkey={5} trx={6}", 1, 1, "Loop_N", "205", "201", "0", "1");
+                device.SendCommand("output set {0} in_use=1 group={1} name={2} mask={3} state={4} hotkey={5} trx={6}", 2, 2, "Amp_on", "1", "0", "20041", "0");
             });
             rig.Sync(device);
 
