@@ -589,7 +589,7 @@ namespace ZalveRex.Genius.AG.Client
 
 			uint resp_val;
 			// The response code is hex. Zero means success to every reply handler in this class.
-			if (uint.TryParse(tokens[1], System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out resp_val) == false)
+			if (uint.TryParse(tokens[1], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out resp_val) == false)
 			{
 				Debug.WriteLine("FlexLib::Radio::ParseReply: Reply response number invalid (" + s + ")");
 				return;
@@ -844,21 +844,15 @@ namespace ZalveRex.Genius.AG.Client
 						// Left-padding to 32 characters keeps a short value right-aligned, so
 						// leading zeros left off by the device don't shift the bits. BitArray puts
 						// bit 0 at the low bit of the first byte.
-						string txStr = value.PadLeft(32, '0');
-						byte[] txBytes = StringHelper.StringToByteArray(txStr).ToArray();
-						_outputTX = new BitArray(txBytes);
+						_outputTX = new BitArray(StringHelper.StringToByteArray(value.PadLeft(32, '0')));
 						RaisePropertyChanged("OutputTX");
 						break;
 					case "rx":
-						string rxStr = value.PadLeft(32, '0');
-						byte[] rxBytes = StringHelper.StringToByteArray(rxStr).ToArray();
-						_outputRX = new BitArray(rxBytes);
+						_outputRX = new BitArray(StringHelper.StringToByteArray(value.PadLeft(32, '0')));
 						RaisePropertyChanged("OutputRX");
 						break;
 					case "state":
-						string sStr = value.PadLeft(32, '0');
-						byte[] sBytes = StringHelper.StringToByteArray(sStr).ToArray();
-						_outputRelay = new BitArray(sBytes);
+						_outputRelay = new BitArray(StringHelper.StringToByteArray(value.PadLeft(32, '0')));
 						RaisePropertyChanged("OutputRelay");
 						break;
 				}
@@ -915,14 +909,10 @@ namespace ZalveRex.Genius.AG.Client
 			// kept out of the debug log.
 			Debug.WriteLine("SendCommand: " + seq_num + ": " + (s.Contains("auth") ? "<redacted>" : s));
 
-			string prefix = "C";
-			string sep = seq_num.ToString();
 			// Every command ends in exactly one line terminator; one already present is kept.
 			if (!(s.EndsWith("\n") || s.EndsWith("\r"))) s += "\n";
 			// Frame format: "C<seq>|<command>".
-			string cmd = prefix + sep + "|" + s;
-
-			_commandCommunication.Write(cmd);
+			_commandCommunication.Write("C" + seq_num + "|" + s);
 
 			return seq_num;
 		}
@@ -1047,8 +1037,7 @@ namespace ZalveRex.Genius.AG.Client
 					case "uptime":
 						// Uptime seconds are stored as an offset from DateTime.MinValue; for
 						// example, 3661 gives 01:01:01 on day one.
-						_uptime = new DateTime();
-						_uptime = _uptime.AddSeconds(int.Parse(value));
+						_uptime = DateTime.MinValue.AddSeconds(int.Parse(value));
 						RaisePropertyChanged("Uptime");
 						break;
 				}
