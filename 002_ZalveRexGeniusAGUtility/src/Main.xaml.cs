@@ -183,7 +183,7 @@ namespace ZalveRex.Genius.AG.Utility
 
         private void MenuInfo_Click(object sender, RoutedEventArgs e)
         {
-            NetworkInfo i = new NetworkInfo();
+            NetworkInfo info = new NetworkInfo();
 
             foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces())
             {
@@ -197,20 +197,20 @@ namespace ZalveRex.Genius.AG.Utility
                             // every IPv4 address on the same interface.
                             if (ip.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                             {
-                                i.Add(new NetworkInfoItem { Category = ni.Name, Name = "IP address", Description = "Interface IPv4 address", Value = ip.Address.ToString() });
-                                i.Add(new NetworkInfoItem { Category = ni.Name, Name = "Subnet mask", Description = "Interface subnet mask", Value = ip.IPv4Mask.ToString() });
+                                info.Add(new NetworkInfoItem { Category = ni.Name, Name = "IP address", Description = "Interface IPv4 address", Value = ip.Address.ToString() });
+                                info.Add(new NetworkInfoItem { Category = ni.Name, Name = "Subnet mask", Description = "Interface subnet mask", Value = ip.IPv4Mask.ToString() });
 
                                 IPInterfaceProperties properties = ni.GetIPProperties();
 
                                 foreach (GatewayIPAddressInformation gw in properties.GatewayAddresses)
-                                    i.Add(new NetworkInfoItem { Category = ni.Name, Name = "Default gateway", Description = "Interface default gateway", Value = gw.Address.ToString() });
+                                    info.Add(new NetworkInfoItem { Category = ni.Name, Name = "Default gateway", Description = "Interface default gateway", Value = gw.Address.ToString() });
                             }
                         }
                     }
                 }
             }
 
-            new frmInfo("Network information", i).ShowDialog();
+            new frmInfo("Network information", info).ShowDialog();
         }
 
         private void MenuRecovery_Click(object sender, RoutedEventArgs e)

@@ -120,12 +120,12 @@ namespace ZalveRex.Genius.AG.Utility
         private void Window_Initialized(object sender, EventArgs e)
         {
             _hotkeys = new Hotkeys();
-            _hotkeys.KeyPressed += _hotkeys_KeyPressed1;
+            _hotkeys.KeyPressed += _hotkeys_KeyPressed;
             // This installs a global keyboard hook, which Window_Closed removes.
             _hotkeys.HookKeyboard();
         }
 
-        private void _hotkeys_KeyPressed1(object sender, System.Windows.Forms.KeyEventArgs e)
+        private void _hotkeys_KeyPressed(object sender, System.Windows.Forms.KeyEventArgs e)
         {
             foreach (var output in _group.Outputs)
             {

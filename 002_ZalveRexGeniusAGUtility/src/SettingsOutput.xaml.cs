@@ -151,7 +151,7 @@ namespace ZalveRex.Genius.AG.Utility
                     Name = "Group " + groupRoot.Items.Count,
                     Antenna = 1,
                     AllowNone = true,
-                    Bands = (Client.GroupBandType)(0),
+                    Bands = Client.GroupBandType.BAND_Undefined,
                     Mode = GroupModeType.ANT,
                     Outputs = new List<OutputItem>(),
                 };

@@ -42,7 +42,7 @@ namespace ZalveRex.Genius.AG.Utility
         private void ButtonAccept_Click(object sender, RoutedEventArgs e)
         {
             // The mask is cleared first so that deselected bands drop out when it is rebuilt.
-            _group.Bands = (Client.GroupBandType)(0);
+            _group.Bands = Client.GroupBandType.BAND_Undefined;
 
             foreach (var selectedItem in bandList.SelectedItems)
             {

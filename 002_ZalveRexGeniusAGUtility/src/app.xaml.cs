@@ -19,7 +19,7 @@ namespace ZalveRex.Genius.AG.Utility
     /// </summary>
     public partial class App : System.Windows.Application
     {
-        internal static Mutex M { get; set; }
+        internal static Mutex InstanceMutex { get; set; }
 
         internal static Microsoft.Win32.RegistryKey Registry { get; set; }
 
@@ -51,7 +51,6 @@ namespace ZalveRex.Genius.AG.Utility
             {
                 { "s=", "Serial number", s => { SerialNumber = s; AutoConnect = true; } },
                 { "d|debug:", "Debug", (d) => {
-                    string o = d;
                     Debug.Listeners.Add(new TextWriterTraceListener(Console.Out)); Debug.AutoFlush = true;
                 }}
             };
@@ -65,12 +64,12 @@ namespace ZalveRex.Genius.AG.Utility
                 Debug.WriteLine("Checking already running");
                 // OpenExisting throws when no mutex of this name exists, and only then is a new
                 // one created and owned by this process.
-                M = Mutex.OpenExisting("AntennaGeniusDesktop");
+                InstanceMutex = Mutex.OpenExisting("AntennaGeniusDesktop");
             }
             catch
             {
                 Debug.WriteLine("This is the first instance");
-                M = new Mutex(true, "AntennaGeniusDesktop");
+                InstanceMutex = new Mutex(true, "AntennaGeniusDesktop");
             }
 
             // A serial given with -s is kept. Otherwise SerialNumber is null when no value is

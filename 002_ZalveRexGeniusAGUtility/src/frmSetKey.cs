@@ -86,10 +86,10 @@ namespace ZalveRex.Genius.AG.Utility
                 Press = ParseKey(e.KeyCode, e.Modifiers);
                 if (e.KeyValue >= 32 && e.KeyValue <= 126)
                 {
-                    // NumPad0–NumPad9 (96–105) fold onto D0–D9, and the numpad operators onto
+                    // NumPad0–NumPad9 fold onto D0–D9, and the numpad operators onto
                     // their ASCII codes, so both keypads store the same value.
-                    if (ky >= 96 && ky <= 105)
-                        ky -= 48;
+                    if (ky >= (int)Keys.NumPad0 && ky <= (int)Keys.NumPad9)
+                        ky -= Keys.NumPad0 - Keys.D0;
                     if (e.KeyCode == Keys.Multiply)
                         ky = 42;
                     if (e.KeyCode == Keys.Divide)
@@ -137,8 +137,8 @@ namespace ZalveRex.Genius.AG.Utility
 
             if (ky >= 32 && ky <= 126)
             {
-                if (ky >= 96 && ky <= 105)
-                    ky -= 48;
+                if (ky >= (int)Keys.NumPad0 && ky <= (int)Keys.NumPad9)
+                    ky -= Keys.NumPad0 - Keys.D0;
 
                 // Example: Ctrl+Shift with NumPad5 gives "Ctrl+Shift+D5".
                 result = result + (result != "" ? "+" : "") + ((Keys)ky).ToString();

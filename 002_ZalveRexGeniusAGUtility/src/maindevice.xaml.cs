@@ -50,7 +50,7 @@ namespace ZalveRex.Genius.AG.Utility
             lastError.Text = device.LastError;
             _device.DeviceReady += Device_DeviceReady;
             _device.PropertyChanged += Device_PropertyChanged;
-            _device.MessageReceived += Device_MessageReceived; ;
+            _device.MessageReceived += Device_MessageReceived;
             // Handlers are attached before Connect so events raised by the connection reach this
             // window.
             _device.Connect();
@@ -120,7 +120,7 @@ namespace ZalveRex.Genius.AG.Utility
                 switch (severity)
                 {
                     case Device.MessageSeverity.Fatal:
-                        _ = MessageBox.Show(msg, _device.Name, MessageBoxButton.OK, MessageBoxImage.Hand);
+                        MessageBox.Show(msg, _device.Name, MessageBoxButton.OK, MessageBoxImage.Hand);
                         break;
                 }
             });
@@ -384,7 +384,7 @@ namespace ZalveRex.Genius.AG.Utility
 
             var top = Topmost;
             Topmost = false;
-            _ = new frmInfo("Device information", nwInfo).ShowDialog();
+            new frmInfo("Device information", nwInfo).ShowDialog();
             Topmost = top;
         }
 
@@ -392,7 +392,7 @@ namespace ZalveRex.Genius.AG.Utility
         {
             var top = Topmost;
             Topmost = false;
-            _ = new About().ShowDialog();
+            new About().ShowDialog();
             Topmost = top;
         }
 
@@ -404,7 +404,7 @@ namespace ZalveRex.Genius.AG.Utility
             // Upgrade is started after the form is built and before it is shown. Connect is called
             // again once the dialog closes.
             _device.Upgrade();
-            _ = f.ShowDialog();
+            f.ShowDialog();
             _device.Connect();
 
             Topmost = top;

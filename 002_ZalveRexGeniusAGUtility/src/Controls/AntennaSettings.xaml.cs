@@ -43,26 +43,26 @@ namespace ZalveRex.Genius.AG.Utility.Controls
                     if ((rx & (1 << i)) > 0 || (tx & (1 << i)) > 0 || (inband & (1 << i)) > 0)
                     {
                         ret += string.Format("{0}:\t", _settings.Bands[i].Name);
-                        string temp = "";
+                        string flags = "";
                         // An inband band shows as "Inband (TX, RX)" with its TX/RX flags in
                         // brackets; otherwise only the TX/RX flags appear, e.g. "TX, RX".
                         if ((inband & (1 << i)) > 0)
                         {
-                            temp += "Inband";
+                            flags += "Inband";
                             if ((inband & (1 << i)) > 0)
                             {
-                                string temp2 = "";
-                                if ((tx & (1 << i)) > 0) temp2 += "TX, ";
-                                if ((rx & (1 << i)) > 0) temp2 += "RX";
-                                temp += string.Format(" ({0})", temp2.TrimEnd(',', ' '));
+                                string trxFlags = "";
+                                if ((tx & (1 << i)) > 0) trxFlags += "TX, ";
+                                if ((rx & (1 << i)) > 0) trxFlags += "RX";
+                                flags += string.Format(" ({0})", trxFlags.TrimEnd(',', ' '));
                             }
                         }
                         else
                         {
-                            if ((tx & (1 << i)) > 0) temp += "TX, ";
-                            if ((rx & (1 << i)) > 0) temp += "RX,";
+                            if ((tx & (1 << i)) > 0) flags += "TX, ";
+                            if ((rx & (1 << i)) > 0) flags += "RX,";
                         }
-                        ret += temp.TrimEnd(',', ' ') + Environment.NewLine;
+                        ret += flags.TrimEnd(',', ' ') + Environment.NewLine;
                     }
                 }
 

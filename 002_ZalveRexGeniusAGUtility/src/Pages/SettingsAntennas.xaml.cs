@@ -23,7 +23,7 @@ namespace ZalveRex.Genius.AG.Utility.Pages
             foreach(SettingsViewModel.Antenna it in settings.Antennas)
             {
                 // Each editor gets the shared settings and finds its antenna by index.
-                antennaStack.Children.Add(new AntennaSettings(settings, it.Index) { });
+                antennaStack.Children.Add(new AntennaSettings(settings, it.Index));
             }
         }
     }

@@ -23,7 +23,7 @@ namespace ZalveRex.Genius.AG.Utility.Pages
             foreach(SettingsViewModel.Band it in settings.Bands)
             {
                 // Each editor gets the shared settings and finds its band by index.
-                bandStack.Children.Add(new BandSettings(settings, it.Index) { });
+                bandStack.Children.Add(new BandSettings(settings, it.Index));
             }
         }
     }

@@ -16,7 +16,7 @@ namespace ZalveRex.Genius.AG.Utility.Pages
         {
             InitializeComponent();
             this.DataContext = settings;
-            flexRadios.ItemsSource = device.AGList;
+            stackDevices.ItemsSource = device.AGList;
         }
     }
 }

@@ -81,7 +81,7 @@ namespace ZalveRex.Genius.AG.Utility.Views
                 _portAlt.PropertyChanged += _portAlt_PropertyChanged;
         }
 
-        private void _antenna_PropertyChanged(object sender, global::System.ComponentModel.PropertyChangedEventArgs e)
+        private void _antenna_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             switch(e.PropertyName)
             {
@@ -98,7 +98,7 @@ namespace ZalveRex.Genius.AG.Utility.Views
             }
         }
 
-        private void _port_PropertyChanged(object sender, global::System.ComponentModel.PropertyChangedEventArgs e)
+        private void _port_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             switch(e.PropertyName)
             {
@@ -134,7 +134,7 @@ namespace ZalveRex.Genius.AG.Utility.Views
             }
         }
 
-        private void _portAlt_PropertyChanged(object sender, global::System.ComponentModel.PropertyChangedEventArgs e)
+        private void _portAlt_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             switch(e.PropertyName)
             {
